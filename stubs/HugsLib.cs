@@ -46,7 +46,7 @@ namespace HugsLib.Settings
 
 		public Dictionary<string, SettingHandle> Handles { get; } = new Dictionary<string, SettingHandle>();
 
-		public SettingHandle<T> GetHandle<T>(string name, string title, string description, T defaultValue, SettingHandle.ValueIsValid validator = null)
+		public SettingHandle<T> GetHandle<T>(string name, string title, string description, T defaultValue, SettingHandle.ValueIsValid validator)
 		{
 			if (!Handles.TryGetValue(name, out var handle))
 				Handles[name] = handle = new SettingHandle<T> { Name = name, Title = title, Description = description, Value = defaultValue, Validator = validator };
