@@ -73,9 +73,6 @@ namespace DeepStack
 
 			#region reads in current settings
 
-			// validation of SettingHandle
-			SettingHandle.ValueIsValid checkValue = new SettingHandle.ValueIsValid(ValidValue);
-
 			// If HugsLib settings types can't be loaded, fixed defaults are used instead: 1000
 			// small, 10000 large, 1 chunk.
 			try
